@@ -67,7 +67,7 @@ public class ActivationServerClient : IActivationServerClient
                     cancellationToken);
 
                 // A success status with a JSON "null" body deserialises to null; this is reported
-                // as a failure while keeping the server's original status code.
+                // as a 500 failure, so IsSuccess is false whenever Response is null.
                 if (result == null)
                 {
                     _logger.LogError(
@@ -83,7 +83,7 @@ public class ActivationServerClient : IActivationServerClient
                     };
 
                     return ActivationServerResult<GetClientLicenceForActivationResponse>.Failure(
-                        response.StatusCode,
+                        System.Net.HttpStatusCode.InternalServerError,
                         invalidResponseProblem);
                 }
 

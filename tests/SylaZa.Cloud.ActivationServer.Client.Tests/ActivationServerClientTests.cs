@@ -73,7 +73,8 @@ public class ActivationServerClientTests
 
         var (nullBody, _) = Register(Answer(HttpStatusCode.OK, "null"));
         var invalid = await nullBody.GetClientLicenceForActivationAsync("t", "d", "n");
-        Assert.Equal(HttpStatusCode.OK, invalid.StatusCode);
+        Assert.Equal(HttpStatusCode.InternalServerError, invalid.StatusCode);
+        Assert.False(invalid.IsSuccess);
         Assert.Null(invalid.Response);
         Assert.Equal("Invalid Response", invalid.ProblemDetails?.Title);
 
